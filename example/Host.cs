@@ -92,7 +92,7 @@ public sealed class Host
                 if (split < 0 || Find(rest[..split]) is not REPOSlider slider) return "no slider: " + rest;
                 var text = rest[(split + 1)..];
                 var option = Array.FindIndex(slider.stringOptions ?? [], o => o.Equals(text, StringComparison.OrdinalIgnoreCase));
-                if (option < 0 && !float.TryParse(text, out var number)) return "not a value: " + text;
+                if (option < 0 && !float.TryParse(text, out _)) return "not a value: " + text;
                 slider.SetValue(option >= 0 ? option : float.Parse(text), true);
                 EngineLoop.Frame(Step);
                 return "set " + rest;

@@ -89,6 +89,10 @@ public class PluginTests
         Assert.Contains("Menu Shortcut = K", Config);
         host.Run("press K");
         Assert.Contains("(no page open)", host.Show());
+        host.Run("quit");
+        host = new Host();
+        host.Run("press K");
+        Assert.Contains("== REPO PLUS", host.Show());
     }
 
     [Fact]
