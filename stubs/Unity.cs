@@ -18,7 +18,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o is Object other && this == other;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
         /// <summary>Takes effect at the end of the frame, as in Unity.</summary>
         public static void Destroy(Object o) { if (o is not null) EngineLoop.pending.Add(o); }
