@@ -9,7 +9,7 @@ namespace RepoPlus;
 /// Keeps the map markers this class creates, keyed by the tracked component, so it can replace or
 /// remove them on later ticks.
 /// </summary>
-internal sealed class LocalMap
+internal sealed class LocalMap2
 {
     private Map current;
     private bool explored;

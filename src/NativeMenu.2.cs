@@ -9,7 +9,7 @@ namespace RepoPlus;
 /// <summary>
 /// Toggles and sliders write straight into these config entries.
 /// </summary>
-internal sealed class NativeMenu(
+internal sealed class NativeMenu2(
     ConfigEntry<bool> stamina,
     ConfigEntry<bool> regen,
     ConfigEntry<int> hp,
