@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 
 namespace RepoPlus.Tests;
 
-/// <summary>Job 7 through the plug-in, then the rules of LocalMap.Tick on the example's level.</summary>
+/// <summary>The better map through the plug-in, then the rules of LocalMap.Tick on the example's level.</summary>
 public class MapTests
 {
     public MapTests() => Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RepoPlus.Tests;
 
-/// <summary>Jobs 1 to 6 and 8 to 13 through the plug-in as the example host loads it, each test in a new working folder.</summary>
+/// <summary>The menu, settings, language, cosmetics and player effects through the plug-in as the example host loads it, each test in a new working folder.</summary>
 public class PluginTests
 {
     public PluginTests() => Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
