@@ -9,7 +9,6 @@
  */
 using System.Collections.Generic;
 using System.Reflection;
-using BepInEx;
 using UnityEngine;
 namespace RepoPlus {
 internal sealed class LocalMap {
@@ -127,22 +126,21 @@ internal sealed class LocalMap {
   /// replaced, for example when shapes are toggled or an enemy's body becomes inactive.
   /// </summary>
   void Track(Component key, Component target, int kind, Color color) {
-    Component stableKey = key;
     if (Entity == null) {
       return;
     }
     Sprite icon = icons[kind] != null ? icons[kind] : (icons[kind] = BuildIcon(kind));
-    seen.Add(stableKey);
+    seen.Add(key);
     MapCustom old;
-    if (markers.TryGetValue(stableKey, out old)) {
+    if (markers.TryGetValue(key, out old)) {
       if (old && old.gameObject == target.gameObject && old.sprite == icon) {
-        Component currentEntity = Entity?.GetValue(old) as Component;
+        Component currentEntity = Entity.GetValue(old) as Component;
         if (currentEntity != null && currentEntity) {return;}
       }
       Remove(old);
     }
     // autoAdd is set to false, and Add is called only after the sprite and color are set.
-    MapCustom marker = target.gameObject.AddComponent<MapCustom>(); marker.autoAdd = false; marker.sprite = icon; marker.color = color; marker.Add(); markers[stableKey] = marker;
+    MapCustom marker = target.gameObject.AddComponent<MapCustom>(); marker.autoAdd = false; marker.sprite = icon; marker.color = color; marker.Add(); markers[key] = marker;
   }
   /// <summary>
   /// Kind 0 is a filled 5x5 square. Kind 1 is a 10x10 disc of radius 4 around (5,5): (9,5) has cx =
@@ -154,7 +152,7 @@ internal sealed class LocalMap {
     Texture2D texture = new Texture2D(size, size, TextureFormat.RGBA32, false);
     for (int y = 0; y < size; y++) for (int x = 0; x < size; x++) {
       int cx = x - 5, cy = y - 5;
-      bool inside = kind == 0 ? true : kind == 1 ? cx * cx + cy * cy <= 16 : y >= 1 && x * 8 >= 8 + (y - 1) * 4 && x * 8 <= 64 - (y - 1) * 3;
+      bool inside = kind == 0 || (kind == 1 ? cx * cx + cy * cy <= 16 : y >= 1 && x * 8 >= 8 + (y - 1) * 4 && x * 8 <= 64 - (y - 1) * 3);
       texture.SetPixel(x, y, inside ? Color.white : Color.clear);
     }
     texture.Apply(); return Sprite.Create(texture, new Rect(0, 0, size, size), new Vector2(.5f, .5f));
